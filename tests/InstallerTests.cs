@@ -27,8 +27,8 @@ public class InstallerTests
         Assert.Equal(@"D:\Apps\Power2.0\UserInterface.exe", RunValue());
     }
 
-    // Runs the uninstall in a new folder with stubs/ on PATH and returns the cmd.exe log once it
-    // holds both sessions, ready for the deleted file and the Run value to be checked.
+    // Runs the uninstall in a new folder with stubs/ on PATH, checks that the UI has ended, the data
+    // file is gone and the Run value removed, and returns the cmd.exe log once it holds both sessions.
     static string[] Uninstall(string dataFile)
     {
         Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
