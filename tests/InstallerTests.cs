@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using InstallClass;
 using Microsoft.Win32;
 using Xunit;
@@ -27,14 +28,20 @@ public class InstallerTests
         Assert.Equal(@"D:\Apps\Power2.0\UserInterface.exe", RunValue());
     }
 
-    // Runs the uninstall in a new folder with stubs/ on PATH, checks that the UI has ended, the data
-    // file is gone and the Run value removed, and returns the cmd.exe log once it holds both sessions.
-    static string[] Uninstall(string dataFile)
+    // Makes a new current folder and puts stubs/ on PATH for an uninstall.
+    static void EnterNewFolderWithStubs()
     {
         Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
         Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
         Environment.SetEnvironmentVariable("CMD_LOG", null);
+    }
+
+    // Runs the uninstall in a new folder with stubs/ on PATH, checks that the UI has ended, the data
+    // file is gone and the Run value removed, and returns the cmd.exe log once it holds both sessions.
+    static string[] Uninstall(string dataFile)
+    {
+        EnterNewFolderWithStubs();
         File.WriteAllText(dataFile, "");
         File.Copy("/bin/sleep", "UserInterface");
         using (Process ui = Process.Start(Path.GetFullPath("UserInterface"), "60"))
@@ -70,5 +77,18 @@ public class InstallerTests
             run.DeleteValue("Power2.0", false);
         string[] log = Uninstall(@"C:\Program Files\Power2.0\Data.mdb");
         Assert.Equal(new[] { "C:", @"cd ""C:\Program Files\Power2.0""" }, log.Take(2));
+    }
+
+    [Fact]
+    public void UninstallStopsWithAnErrorWhenTheDataFileCannotBeDeleted()
+    {
+        using (var run = Registry.LocalMachine.CreateSubKey(RunKey))
+            run.SetValue("Power2.0", @"D:\Apps\Power2.0\UserInterface.exe");
+        EnterNewFolderWithStubs();
+        // A folder can't be deleted as a file: access is denied, and no retry changes that.
+        Directory.CreateDirectory(@"D:\Apps\Power2.0\Data.mdb");
+        Task uninstall = Task.Run(() => InstallUtil.Main(new[] { "-u", Assembly }));
+        var error = Assert.Throws<AggregateException>(() => uninstall.Wait(10000));
+        Assert.IsType<UnauthorizedAccessException>(error.InnerException.InnerException);
     }
 }

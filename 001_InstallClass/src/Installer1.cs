@@ -60,9 +60,10 @@ namespace InstallClass
                         {
                             file = @"C:\Program Files\Power2.0";
                         }
-                        // This retries every second until the delete succeeds, because the service
-                        // may still hold the file open. File.Delete does not throw for a missing
-                        // file, so an absent database ends the loop.
+                        // This retries every second while the file is in use, because the service
+                        // may still hold it open. File.Delete does not throw for a missing file, and
+                        // a missing folder holds none, so an absent database ends the loop; any other
+                        // error, such as denied access, ends the uninstall.
                         while (true)
                         {
                             try
@@ -72,7 +73,11 @@ namespace InstallClass
                                 File.Delete(file + @"\Data.mdb");
                                 break;
                             }
-                            catch
+                            catch (DirectoryNotFoundException)
+                            {
+                                break;
+                            }
+                            catch (IOException)
                             {
                                 Thread.Sleep(1000);
                             }
