@@ -53,6 +53,7 @@ namespace InstallClass
                             // missing key or value throws, and the default folder is used instead.
                             RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\microsoft\windows\currentversion\Run");
                             var str = (string)(reg.GetValue("Power2.0"));
+                            reg.Close();
                             int lastIndictor = str.LastIndexOf(@"\");
                             file = str.Substring(0, lastIndictor);
                         }
@@ -94,6 +95,8 @@ namespace InstallClass
                         // The rule name must match the name used when the rule was created.
                         closeFirePort.StandardInput.WriteLine("netsh advfirewall firewall delete rule name = Power2Service");
                         closeFirePort.StandardInput.WriteLine("exit");
+                        closeFirePort.StandardOutput.ReadToEnd();
+                        closeFirePort.Close();
                         //删除开机启动项
                         RemoveReg();
                         _State = 3;
@@ -113,6 +116,7 @@ namespace InstallClass
             // An HKLM Run entry starts the UI at every user's login. The value name must match the
             // one read and deleted during uninstall.
             reg.SetValue("Power2.0", pathDir + @"\UserInterface.exe");
+            reg.Close();
         }
 
         //杀掉UI进程
@@ -145,6 +149,7 @@ namespace InstallClass
             RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
             // Passing false means no exception is raised if the value is already gone.
             reg.DeleteValue("Power2.0", false);
+            reg.Close();
         }
 
         private void UnistService()
@@ -162,6 +167,7 @@ namespace InstallClass
             {
                 RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\microsoft\windows\currentversion\Run");
                 var str = (string)(reg.GetValue("Power2.0"));
+                reg.Close();
                 int lastIndictor = str.LastIndexOf(@"\");
                 path = str.Substring(0, lastIndictor);
             }
