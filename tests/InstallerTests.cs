@@ -38,7 +38,8 @@ public class InstallerTests
     }
 
     // Runs the uninstall in a new folder with stubs/ on PATH, checks that the UI has ended, the data
-    // file is gone and the Run value removed, and returns the cmd.exe log once it holds both sessions.
+    // file is gone and the Run value removed, and returns the cmd.exe log: both cmd sessions have
+    // ended by the time the uninstall returns.
     static string[] Uninstall(string dataFile)
     {
         EnterNewFolderWithStubs();
@@ -55,8 +56,6 @@ public class InstallerTests
         }
         Assert.False(File.Exists(dataFile));
         Assert.Null(RunValue());
-        for (int i = 0; i < 50 && File.ReadAllLines("cmd.log").Count(l => l == "exit") < 2; i++)
-            Thread.Sleep(100);
         return File.ReadAllLines("cmd.log");
     }
 
