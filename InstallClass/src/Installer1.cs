@@ -43,7 +43,7 @@ namespace InstallClass
                         break;
                     case 2:
                         //关闭并卸载服务
-                        UnistService();
+                        UninstallService();
                         //删除Data数据库
                         string file;
                         try
@@ -69,7 +69,7 @@ namespace InstallClass
                         {
                             try
                             {
-                                // This must come after UnistService so the service no longer has
+                                // This must come after UninstallService so the service no longer has
                                 // the database open.
                                 File.Delete(file + @"\Data.mdb");
                                 break;
@@ -152,7 +152,7 @@ namespace InstallClass
             reg.Close();
         }
 
-        private void UnistService()
+        private void UninstallService()
         {
             System.Diagnostics.Process closeProcess = new System.Diagnostics.Process();
             closeProcess.StartInfo.FileName = "cmd.exe";
