@@ -45,7 +45,7 @@ namespace InstallClass
                         //关闭并卸载服务
                         UninstallService();
                         //删除Data数据库
-                        string file;
+                        string folder;
                         try
                         {
                             // The install folder is taken from the Run value, so
@@ -54,12 +54,12 @@ namespace InstallClass
                             RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\microsoft\windows\currentversion\Run");
                             var str = (string)(reg.GetValue("Power2.0"));
                             reg.Close();
-                            int lastIndictor = str.LastIndexOf(@"\");
-                            file = str.Substring(0, lastIndictor);
+                            int lastBackslash = str.LastIndexOf(@"\");
+                            folder = str.Substring(0, lastBackslash);
                         }
                         catch
                         {
-                            file = @"C:\Program Files\Power2.0";
+                            folder = @"C:\Program Files\Power2.0";
                         }
                         // This retries every second while the file is in use, because the service
                         // may still hold it open. File.Delete does not throw for a missing file, and
@@ -71,7 +71,7 @@ namespace InstallClass
                             {
                                 // This must come after UninstallService so the service no longer has
                                 // the database open.
-                                File.Delete(file + @"\Data.mdb");
+                                File.Delete(folder + @"\Data.mdb");
                                 break;
                             }
                             catch (DirectoryNotFoundException)
@@ -168,8 +168,8 @@ namespace InstallClass
                 RegistryKey reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\microsoft\windows\currentversion\Run");
                 var str = (string)(reg.GetValue("Power2.0"));
                 reg.Close();
-                int lastIndictor = str.LastIndexOf(@"\");
-                path = str.Substring(0, lastIndictor);
+                int lastBackslash = str.LastIndexOf(@"\");
+                path = str.Substring(0, lastBackslash);
             }
             catch
             {
@@ -177,13 +177,13 @@ namespace InstallClass
             }
 
             // This takes the drive from the first character of the folder, e.g. "D:".
-            string driver = path.Substring(0, 1) + ":";
+            string drive = path.Substring(0, 1) + ":";
             closeProcess.Start();
-            if (driver != "c" && driver != "C")
+            if (drive != "c" && drive != "C")
             {
                 // cmd's cd does not change the current drive, so the drive is selected before the
                 // cd.
-                closeProcess.StandardInput.WriteLine(driver);
+                closeProcess.StandardInput.WriteLine(drive);
             }
             closeProcess.StandardInput.WriteLine("cd \"" + path + "\"");
             closeProcess.StandardInput.WriteLine("installutil -u Power2service.exe");
