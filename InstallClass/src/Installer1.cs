@@ -191,7 +191,7 @@ namespace InstallClass
             closeProcess.StandardInput.WriteLine("exit");
             // Reading the output to the end waits until cmd has run "exit", so the uninstall has
             // finished before the database is deleted.
-            string strClosedRst = closeProcess.StandardOutput.ReadToEnd();
+            closeProcess.StandardOutput.ReadToEnd();
             closeProcess.Close();
         }
 
